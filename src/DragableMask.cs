@@ -23,7 +23,7 @@ public class DragableMask : MonoBehaviour, IDragable
     private void Awake()
     {
         // Runs in Awake so the player mask is set before any Start or drag.
-        playerMask.SetMask(mask);
+        playerMask.SetMask(mask, 0);
         _originPosition = transform.position;
         _originParent = transform.parent;
         _targetCamera = Camera.main;

@@ -18,7 +18,7 @@ public class MaskItem : GridItemBase
     {
         base.Init(gridPos, worldPos);
         
-        if (mask != Mask.None)
+        if (mask != Mask.none)
         {
             InitMask(mask, worldPos);
         }
