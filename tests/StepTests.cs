@@ -46,7 +46,7 @@ public class StepTests : GameTest
     [Fact]
     public void AMaskLyingOnTheBoardIsPickedUpAndUsedNext()
     {
-        Play("Level 2", "drag 0.5 -1 0.5 0.5", "key Space", "wait 1", "key Space", "wait 1");
+        Play("Level 2", "drag 0.5 -1 0.5 0.5", "key Space", "wait 1", "button Step", "wait 1");
         Assert.Equal(new[] { Mask.right, Mask.right_end }, Views("Player"));
         Assert.DoesNotContain("right_end (2, 0)", Board());
 
