@@ -9,8 +9,16 @@ public class StepTests : GameTest
     [Fact]
     public void SpaceMovesThePlayerOneCellByItsTopMask()
     {
-        Play("Level 1", "key Space");
+        Play("Level 1");
+        var hint = Find<spacehint>("SpaceHint");
+        bool popped = false;
+        hint.gameObject.AddComponent<Probe>().onUpdate = () => popped |= hint.transform.localScale.x > 1.05f;
+        Run("key Space");
         Assert.Equal(new Vector2Int(1, 0), Cell("Player"));
+        Assert.Equal(-5, Find<Player>("Player").sortingGroup.sortingOrder);
+        Assert.True(popped);
+        Assert.Same(hint.spaceHintSprite, hint.spriteRenderer.sprite);
+        Near(Vector3.one, hint.transform.localScale);
         Assert.Equal(new[] { "BeforePlayerStep", "PlayerStep", "AfterPlayerStep", "BeforeOtherStep", "OtherStep", "AfterOtherStep", "FinalStep" },
             log.Where(line => line.EndsWith("Step")).ToArray());
     }
