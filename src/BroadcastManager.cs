@@ -120,11 +120,13 @@ public class BroadcastManager : ManagerBase
 
         var subscribersList = subscribers[message];
         var invalidSubscribers = new List<SubscriberInfo>();
+        // A copy is walked, so a subscriber leaving in its handler does not skip the next one.
+        var snapshot = subscribersList.ToArray();
 
         // 安全地调用所有订阅者
-        for (int i = 0; i < subscribersList.Count; i++)
+        for (int i = 0; i < snapshot.Length; i++)
         {
-            var subscriber = subscribersList[i];
+            var subscriber = snapshot[i];
             if (subscriber.IsValid())
             {
                 try
@@ -186,11 +188,12 @@ public class BroadcastManager : ManagerBase
         var invalidSubscribers = new List<SubscriberInfoCoroutine>();
 
         List<SubscriberInfoCoroutine> runningList = new();
+        var snapshot = subscribersList.ToArray();
 
         // 安全地调用所有订阅者
-        for (int i = 0; i < subscribersList.Count; i++)
+        for (int i = 0; i < snapshot.Length; i++)
         {
-            var subscriber = subscribersList[i];
+            var subscriber = snapshot[i];
             if (subscriber.IsValid())
             {
                 try
@@ -207,6 +210,8 @@ public class BroadcastManager : ManagerBase
                 }
                 catch (Exception ex)
                 {
+                    // A subscriber that failed to start never completes, so it is not waited for.
+                    runningList.Remove(subscriber);
                     Debug.LogError($"[BroadcastManager] 广播消息 '{message}' 时发生错误: {ex.Message}");
                 }
             }
@@ -731,6 +736,7 @@ public class BroadcastManager : ManagerBase
 
         // 清理所有订阅者
         subscribers.Clear();
+        subscribersCoroutine.Clear();
     }
 }
 

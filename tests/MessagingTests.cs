@@ -28,6 +28,20 @@ public class MessagingTests : GameTest
         }
 
         public void Untagged(object data) { }
+
+        [Broadcast("Ping")]
+        public void Leave(object data) => GameManager.Instance.GetManager<BroadcastManager>().Unsubscribe("Ping", Leave);
+
+        [BroadcastCoroutine("Work")]
+        public IEnumerator LeaveWork(Action onComplete, object data)
+        {
+            GameManager.Instance.GetManager<BroadcastManager>().UnsubscribeCoroutine("Work", LeaveWork);
+            onComplete();
+            yield break;
+        }
+
+        [BroadcastCoroutine("Work")]
+        public IEnumerator Missing(Action onComplete, object data) => null;
     }
 
     private BroadcastManager broadcast;
@@ -96,6 +110,34 @@ public class MessagingTests : GameTest
         broadcast.Broadcast("Ping", 2);
         Assert.Equal(new object[] { 2 }, receiver.received);
         Assert.Contains(log, line => line.StartsWith("Error: [BroadcastManager] 广播消息 'Ping' 时发生错误") && line.Contains("boom"));
+    }
+
+    [Fact]
+    public void ACoroutineSubscriberThatStartsNoRoutineDoesNotHoldTheBroadcast()
+    {
+        var receiver = Listen("R");
+        broadcast.SubscribeCoroutine(receiver.Missing);
+        broadcast.SubscribeCoroutine(receiver.Work);
+        bool finished = false;
+        broadcast.StartCoroutine(Await(broadcast.BroadcastCoroutine("Work", 4), () => finished = true));
+        Engine.RunFrames(2);
+        Assert.True(finished);
+        Assert.Equal(new object[] { 4 }, receiver.received);
+    }
+
+    [Fact]
+    public void ASubscriberLeavingInItsHandlerDoesNotSkipTheNext()
+    {
+        var leaving = Listen("Leaving");
+        var staying = Listen("Staying");
+        broadcast.Subscribe(leaving.Leave);
+        broadcast.Subscribe(staying.Ping);
+        broadcast.SubscribeCoroutine(leaving.LeaveWork);
+        broadcast.SubscribeCoroutine(staying.Work);
+        broadcast.Broadcast("Ping", 5);
+        broadcast.StartCoroutine(broadcast.BroadcastCoroutine("Work", 6));
+        Engine.RunFrame();
+        Assert.Equal(new object[] { 5, 6 }, staying.received);
     }
 
     [Fact]

@@ -193,9 +193,10 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            if (routine == null || !owner.gameObject.activeInHierarchy)
+            if (routine == null) throw new NullReferenceException("routine is null");
+            if (!owner.gameObject.activeInHierarchy)
             {
-                Debug.LogError($"Coroutine couldn't be started on '{owner.name}': the routine is null or the game object is inactive");
+                Debug.LogError($"Coroutine couldn't be started on '{owner.name}': the game object is inactive");
                 return null;
             }
             var coroutine = new Coroutine { owner = owner };
