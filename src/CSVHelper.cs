@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.IO;
 
@@ -23,12 +24,14 @@ public static class CSVHelper
             while (!reader.EndOfStream)
             {
                 string line = reader.ReadLine();
+                // A quoted field containing a newline, as Escape can write, goes on to the next
+                // physical line.
+                while (line.Count(c => c == '\"') % 2 == 1 && !reader.EndOfStream)
+                    line += "\n" + reader.ReadLine();
                 // Blank lines are skipped before the header check, so the header is the first
                 // non-blank line.
                 if (string.IsNullOrEmpty(line)) continue;
                 if (first) { first = false; continue; }
-                // ParseLine sees one physical line, so a quoted field containing a newline, as
-                // Escape can write, is split into two rows on reading.
                 rows.Add(ParseLine(line));
             }
         }
@@ -53,6 +56,8 @@ public static class CSVHelper
             string line;
             while ((line = reader.ReadLine()) != null)
             {
+                while (line.Count(c => c == '\"') % 2 == 1 && reader.Peek() >= 0)
+                    line += "\n" + reader.ReadLine();
                 if (string.IsNullOrEmpty(line)) continue;
                 if (first) { first = false; continue; }
                 rows.Add(ParseLine(line));
@@ -126,6 +131,8 @@ public static class CSVHelper
     /// <summary>构造一行 CSV，自动处理包裹和转义</summary>
     private static string BuildLine(List<string> fields)
     {
+        // A lone empty field is quoted, so the row is not a blank line, which reading skips.
+        if (fields.Count == 1 && string.IsNullOrEmpty(fields[0])) return "\"\"";
         var sb = new StringBuilder();
         for (int i = 0; i < fields.Count; i++)
         {
@@ -140,9 +147,9 @@ public static class CSVHelper
     {
         // Null is written as an empty field and reads back as "", not null.
         if (field == null) return "";
-        // A field is quoted only if it contains a comma, a quote or a newline. Leading spaces and
-        // carriage returns are written unquoted.
-        if (field.Contains(",") || field.Contains("\"") || field.Contains("\n"))
+        // A field is quoted only if it contains a comma, a quote, a newline or a carriage return.
+        // Leading spaces are written unquoted.
+        if (field.Contains(",") || field.Contains("\"") || field.Contains("\n") || field.Contains("\r"))
         {
             // 先将双引号替换成双双引号
             string escaped = field.Replace("\"", "\"\"");

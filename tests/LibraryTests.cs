@@ -64,8 +64,8 @@ public class LibraryTests : GameTest
     [Fact]
     public void CsvReadsQuotedFieldsAndWritesThemBack()
     {
-        var rows = CSVHelper.ReadFromText("name,text\n\nBob,\"Hi, \"\"you\"\"\"\nAnn,a\"b\",\n");
-        Assert.Equal(new[] { new List<string> { "Bob", "Hi, \"you\"" }, new List<string> { "Ann", "ab", "" } }, rows);
+        var rows = CSVHelper.ReadFromText("name,text\n\nBob,\"Hi, \"\"you\"\"\"\nAnn,a\"b\",\nCy,\"two\nlines\"\n");
+        Assert.Equal(new[] { new List<string> { "Bob", "Hi, \"you\"" }, new List<string> { "Ann", "ab", "" }, new List<string> { "Cy", "two\nlines" } }, rows);
 
         string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         CSVHelper.Write(file, rows, new List<string> { "name", "text" });
