@@ -121,7 +121,8 @@ public class GameManager : MonoBehaviour
     private void OnDestroy()
     {
         Debug.Log("GameManager OnDestroy");
-        Instance = null;
+        // A manager that was already replaced leaves the new Instance in place.
+        if (Instance == this) Instance = null;
         foreach (var manager in managers)
         {
             manager.Release();

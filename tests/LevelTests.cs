@@ -21,6 +21,18 @@ public class LevelTests : GameTest
     }
 
     [Fact]
+    public void AReplacementGameManagerStaysTheInstanceWhenTheOldOneIsDestroyed()
+    {
+        Play("Level 1");
+        var old = GameManager.Instance;
+        var replacement = Object.Instantiate(old.gameObject).GetComponent<GameManager>();
+        Object.Destroy(old.gameObject);
+        Engine.RunFrame();
+        Assert.Same(replacement, GameManager.Instance);
+        Assert.NotNull(Manager<StepManager>());
+    }
+
+    [Fact]
     public void AnItemPlacedFreelySnapsToTheNearestCellOnStart()
     {
         Play("Level 2");
