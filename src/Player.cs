@@ -143,6 +143,7 @@ public class Player : GridItemBase
     {
         this._mask.Add(mask);
         UpdateMasks();
+        SetMaskPositions(_isHovering);
     }
     
     /// <summary>
@@ -1022,6 +1023,8 @@ public class Player : GridItemBase
     {
         if (!_pendingHurt) yield break;
         _pendingHurt = false;
+        // A mover that lost its last mask in its own step after the hurt has nothing left to drop.
+        if (_mask.Count == 0) yield break;
         DropMask();
         yield return PlayDropMaskAnimation(false);
         UpdateMasks();

@@ -81,6 +81,18 @@ public class StepTests : GameTest
     }
 
     [Fact]
+    public void AMoverHurtAndEmptiedInItsOwnStepLetsTheStepEnd()
+    {
+        Play("Level 2", "drag 3.5 -1 0.5 0.5");
+        Find<Player>("Mover 1").SetMask(new[] { Mask.right_end });
+        Find<Player>("Mover 2").SetMask(new[] { Mask.right });
+        Run("key Space", "wait 2");
+        Assert.Contains("StepCoroutine End", log);
+        Assert.False(Find<Player>("Mover 2").gameObject.activeSelf);
+        Assert.Equal(new Vector2Int(3, 2), Cell("Mover 1"));
+    }
+
+    [Fact]
     public void ThePlayerOnTheDoorWithAMaskLeftWins()
     {
         Play("Level 1", "drag 1.5 -1 0.5 0.5", "drag 2.5 -1 0.5 0.5", "drag 3.5 -1 0.5 0.5");
