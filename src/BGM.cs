@@ -50,8 +50,9 @@ public class BGM : MonoBehaviour
             audioSource.loop = true;
         }
         
-        // Play runs even when the clip was not assigned, so a null audioSource throws here.
-        audioSource.Play();
+        // Play runs even when the clip was not assigned.
+        if (audioSource != null)
+            audioSource.Play();
     }
     
     /// <summary>
@@ -129,7 +130,6 @@ public class BGM : MonoBehaviour
         // Pitch is restored at once while volume ramps from 0 to originalVolume.
         audioSource.pitch = 1;
         
-        float targetVol = originalVolume;
         float elapsedTime = 0f;
         
         if (!audioSource.isPlaying)
@@ -139,11 +139,12 @@ public class BGM : MonoBehaviour
         {
             elapsedTime += Time.unscaledDeltaTime;
             float t = elapsedTime / fadeDuration;
-            audioSource.volume = Mathf.Lerp(startVolume, targetVol, t);
+            // Read each frame, so SetTargetVolume during the fade changes where it ends.
+            audioSource.volume = Mathf.Lerp(startVolume, originalVolume, t);
             yield return null;
         }
         
-        audioSource.volume = targetVol;
+        audioSource.volume = originalVolume;
         fadeCoroutine = null;
     }
     
@@ -157,7 +158,7 @@ public class BGM : MonoBehaviour
             instance.originalVolume = Mathf.Clamp01(volume);
             // Writes the volume directly only when no fade is driving it, so an active ramp is not
             // overridden mid-way.
-            if (!instance.audioSource.isPlaying || instance.fadeCoroutine == null)
+            if (instance.audioSource != null && (!instance.audioSource.isPlaying || instance.fadeCoroutine == null))
             {
                 instance.audioSource.volume = instance.originalVolume;
             }
