@@ -119,6 +119,8 @@ public class ClickManager : ManagerBase
 
     void HandleDrag()
     {
+        // A pressed object may destroy itself while the button is held; its collider is dropped.
+        pressedColliders.RemoveAll(collider => collider == null);
         if (!Input.GetMouseButton(0) || pressedColliders.Count == 0)
             return;
 
