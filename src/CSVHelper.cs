@@ -23,11 +23,7 @@ public static class CSVHelper
             bool first = hasHeader;
             while (!reader.EndOfStream)
             {
-                string line = reader.ReadLine();
-                // A quoted field containing a newline, as Escape can write, goes on to the next
-                // physical line.
-                while (line.Count(c => c == '\"') % 2 == 1 && !reader.EndOfStream)
-                    line += "\n" + reader.ReadLine();
+                string line = JoinQuotedLines(reader, reader.ReadLine());
                 // Blank lines are skipped before the header check, so the header is the first
                 // non-blank line.
                 if (string.IsNullOrEmpty(line)) continue;
@@ -56,8 +52,7 @@ public static class CSVHelper
             string line;
             while ((line = reader.ReadLine()) != null)
             {
-                while (line.Count(c => c == '\"') % 2 == 1 && reader.Peek() >= 0)
-                    line += "\n" + reader.ReadLine();
+                line = JoinQuotedLines(reader, line);
                 if (string.IsNullOrEmpty(line)) continue;
                 if (first) { first = false; continue; }
                 rows.Add(ParseLine(line));
@@ -86,6 +81,16 @@ public static class CSVHelper
     }
 
     #region 内部工具
+
+    /// <summary>
+    /// A quoted field containing a newline, as Escape can write, goes on to the next physical line.
+    /// </summary>
+    private static string JoinQuotedLines(TextReader reader, string line)
+    {
+        while (line.Count(c => c == '\"') % 2 == 1 && reader.Peek() >= 0)
+            line += "\n" + reader.ReadLine();
+        return line;
+    }
 
     /// <summary>解析一行 CSV 文本，支持引号包裹和内嵌逗号</summary>
     private static List<string> ParseLine(string line)
