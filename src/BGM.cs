@@ -106,14 +106,14 @@ public class BGM : MonoBehaviour
     /// </summary>
     private IEnumerator FadeOut()
     {
-        float startVolume = audioSource.pitch;
+        float startPitch = audioSource.pitch;
         float elapsedTime = 0f;
         
         while (elapsedTime < fadeDuration)
         {
             elapsedTime += Time.unscaledDeltaTime; // 使用unscaledDeltaTime确保停止时仍能工作
             float t = elapsedTime / fadeDuration;
-            audioSource.pitch = Mathf.Lerp(startVolume, 0, t);
+            audioSource.pitch = Mathf.Lerp(startPitch, 0, t);
             yield return null;
         }
         
