@@ -543,7 +543,7 @@ public class Player : GridItemBase
         }
     }
 
-    private (bool dropmask, string animateType, float extarWaitingTime) LogicStep()
+    private (bool dropmask, string animateType, float extraWaitingTime) LogicStep()
     {
         if (_mask.Count == 0)
         {
@@ -860,15 +860,12 @@ public class Player : GridItemBase
         Mask usedMask = (_mask.Count > 0) ? _mask[_mask.Count - 1] : Mask.none;
         bool dropmask = false;
         string animateType = "invalid";
-        float extarWaitingTime = 0;
+        float extraWaitingTime = 0;
         // When LogicStep throws, the step falls back to an invalid animation with no drop, so the
         // broadcast still completes.
         try
         {
-            var (dropMask, animate, extraWaitTime) = LogicStep();
-            extarWaitingTime = extraWaitTime;
-            dropmask = dropMask;
-            animateType = animate;
+            (dropmask, animateType, extraWaitingTime) = LogicStep();
         }
         catch (System.Exception e)
         {
@@ -887,9 +884,9 @@ public class Player : GridItemBase
         float timeStamp = Time.time;
         yield return PlayPlayerAnimation(startGridPos, endGridPos, animateType, usedMask);
         float passedTime = Time.time - timeStamp;
-        if (passedTime < extarWaitingTime)
+        if (passedTime < extraWaitingTime)
         {
-            yield return new WaitForSeconds(extarWaitingTime - passedTime);
+            yield return new WaitForSeconds(extraWaitingTime - passedTime);
         }
         
         // 动画完成后检查面具拾取
@@ -1058,7 +1055,7 @@ public class Player : GridItemBase
     }
 
     // 辅助方法：计算单方向移动一格后的位置（带碰撞检查）
-    private (bool dropmask, string animateType, float extarWaitingTime) MoveOne(Vector2Int delta)
+    private (bool dropmask, string animateType, float extraWaitingTime) MoveOne(Vector2Int delta)
     {
         // Moving off the grid costs the top mask, and the view plays a bump against the edge.
         if (!HasGrid(GridPos + delta))
@@ -1085,7 +1082,7 @@ public class Player : GridItemBase
     }
 
     // 滑到底方向（带碰撞检查）
-    private (bool dropmask, string animateType, float extarWaitingTime) MoveToEnd(Vector2Int delta)
+    private (bool dropmask, string animateType, float extraWaitingTime) MoveToEnd(Vector2Int delta)
     {
         Vector2Int currentPos = GridPos;
         // Slides until the edge or a mover that is not leaving; a mover that is leaving is passed
