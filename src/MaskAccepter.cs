@@ -201,7 +201,6 @@ public class MaskAccepter : MonoBehaviour, IClickable, IDragable
                 byName.Add(candidate.name, candidate);
         }
 
-        HashSet<string> usedNames = new HashSet<string>();
         foreach (string savedName in savedNames)
         {
             // Saved names with no matching mask in the scene are dropped without error.
@@ -212,7 +211,6 @@ public class MaskAccepter : MonoBehaviour, IClickable, IDragable
 
             AddMaskInternal(source.mask, source);
             source.HideSelf();
-            usedNames.Add(savedName);
         }
 
         UpdateMasks();
