@@ -89,7 +89,7 @@ public class GridManager : ManagerBase
             return new List<GridItemBase>();
         }
         // Known cells return the live list; callers editing it change the grid.
-        return gridItems[gridPos];
+        return itemsInCell;
     }
 
     public void RegisterGridItem(GridItemBase gridItem)
