@@ -22,9 +22,9 @@ public class spacehint : MonoBehaviour
         spriteRenderer.sprite = spaceHintSprite;
         // Scales up to 1.1 over 0.1 s, then back to 1 over 0.1 s. onComplete fires right away, so
         // the broadcast does not wait for the tween.
-        transform.gameObject.transform.DOScale(1.1f, 0.1f).SetEase(Ease.OutBack).OnComplete(() =>
+        transform.DOScale(1.1f, 0.1f).SetEase(Ease.OutBack).OnComplete(() =>
         {
-            gameObject.transform.DOScale(1f, 0.1f).SetEase(Ease.InBack);
+            transform.DOScale(1f, 0.1f).SetEase(Ease.InBack);
         });
         enabled = false; // 脚本执行完后禁用自身，防止对更多的 Broadcast 进行响应
         onComplete?.Invoke();
