@@ -39,10 +39,9 @@ public class LoadScene : MonoBehaviour
         string currentSceneName = SceneManager.GetActiveScene().name;
         if (isNextScene)
         {
-            sceneName = currentSceneName;
             // Needs a scene name like "Level N"; "Level 3" gives "Level 4". Other names throw on
             // the split or the parse.
-            sceneName = "Level " + (int.Parse(sceneName.Split(' ')[1]) + 1);
+            sceneName = "Level " + (int.Parse(currentSceneName.Split(' ')[1]) + 1);
             // Unlocks the next level before the existence check, so a level past the last one is
             // stored as unlocked yet the load goes to Menu.
             UnlockLevel(sceneName);
